@@ -649,7 +649,7 @@ public class DataAccessService : IDataAccessService
     /// <param name="value"></param>
     /// <param name="needsEncryption"></param>
     /// <returns></returns>
-    public bool SaveRemediationSettingValue(EAppSetting appSetting, string value, bool needsEncryption)
+    public bool SaveRemediationSettingValue(EAppSetting appSetting, string value, bool needsEncryption = false)
     {
         bool isDataInserted = false;
         try

@@ -383,7 +383,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         /// <param name="arguments">The arguments.</param>
         /// <param name="waitForExit">if set to <c>true</c> [wait for exit].</param>
         /// <returns></returns>
-        public (bool isLaunchSuccessful, int exitCode) LaunchProcessInUserContext(string fileName, string arguments, bool waitForExit)
+        public (bool, int) LaunchProcessInUserContext(string fileName, string arguments, bool waitForExit)
         {
             // The service window launcher starts the process in the user session.
             return ScriptUtilityProvider.LaunchProcessInUserContext(fileName, arguments, waitForExit, _serviceWindowLauncher);
@@ -1366,7 +1366,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         /// <param name="registryPath">Registry path to be accessed</param>
         /// <param name="propertyName">Required property key</param>
         /// <returns>returns true if success else false along with value</returns>
-        public (bool sucess, object value) ReadRegistryKey(string registryPath, string propertyName)
+        public (bool result, object value) ReadRegistryKey(string registryPath, string propertyName)
         {
             return ScriptUtilityProvider.ReadRegistryKey(registryPath, propertyName);
         }
@@ -1445,7 +1445,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         /// <param name="applicationName">List of application name which needs to be validated</param>
         /// <param name="searchByExactWord">Optional parameter to search by exact word, default value is true</param>
         /// <returns></returns>
-        public (bool appsExists, DCSA_Summary_LogSoftware_InventoryApplication app) IsApplicationExistsInDdvSummaryFile(IEnumerable<string> applicationList, bool searchByExactWord = true)
+        public (bool isAppAvailable, DCSA_Summary_LogSoftware_InventoryApplication appDetails) IsApplicationExistsInDdvSummaryFile(IEnumerable<string> applicationList, bool searchByExactWord = true)
         {
             // Matches exact words by default.
             return ScriptUtilityProvider.IsApplicationExistsInDdvSummaryFile(applicationList, searchByExactWord);

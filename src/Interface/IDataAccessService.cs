@@ -44,7 +44,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Interfac
 		/// needsEncryption decides whether the value is stored encrypted and flagged so reads can
 		/// decrypt it.
 		/// </summary>
-		bool SaveRemediationSettingValue(EAppSetting appSetting, string value, bool needsEncryption);
+		bool SaveRemediationSettingValue(EAppSetting appSetting, string value, bool needsEncryption = false);
 
 		bool DeleteRemediationSettingValue(EAppSetting appSetting);
 
