@@ -59,6 +59,42 @@ namespace Remediation.Tests
 
         public SupportAssistRemediationManager Manager => Agent.Manager;
 
+        public static string DataFolder => Path.Combine(AppContext.BaseDirectory, "data");
+
+        public string RulesFolder => Path.Combine(Folder, "rules");
+
+        /// <summary>Puts the rules (the sample's when none are given) and a cabinet of the given sample folders into the rules folder.</summary>
+        public void UseRules(string rulesJson = null, params string[] cabFolders)
+        {
+            Directory.CreateDirectory(RulesFolder);
+            File.WriteAllText(Path.Combine(RulesFolder, "rules.json"), rulesJson ?? File.ReadAllText(Path.Combine(DataFolder, "rules", "rules.json")));
+            string cab = Path.Combine(RulesFolder, "SupportAssistRemediation.cab");
+            File.Delete(cab);
+            if (cabFolders.Length == 0)
+                return;
+            var info = new System.Diagnostics.ProcessStartInfo("gcab") { WorkingDirectory = Path.Combine(DataFolder, "remediations") };
+            info.ArgumentList.Add("-c");
+            info.ArgumentList.Add(cab);
+            foreach (string file in cabFolders.SelectMany(f => Directory.GetFiles(Path.Combine(info.WorkingDirectory, f))))
+                info.ArgumentList.Add(Path.GetRelativePath(info.WorkingDirectory, file));
+            System.Diagnostics.Process.Start(info).WaitForExit();
+        }
+
+        /// <summary>Waits up to 30 seconds for work the plug-in does in the background.</summary>
+        public static bool Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                if (condition())
+                    return true;
+                System.Threading.Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public string Setting(string key)
+            => Query($"select Value from RemediationSettings where Key='{key}'").Select(r => r[0] as string).SingleOrDefault();
+
         public object[][] Query(string sql)
         {
             using var connection = new SqliteConnection($"Data Source={Path.Combine(Folder, "RemediationManager.db")};Pooling=False");

@@ -202,6 +202,8 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 TimeIntervalInMinutes = 30
             };
             Scheduler.RegisterOrUpdateAsync(schedulerConfiguration, EScheulerJobEventName.HalfHourlyRemediationResponseJob.ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
+            // The handler was detached when this call began, so it is attached again with the job.
+            RegisterSchedularRemediationApiEvents();
         }
 
         private void HalfHourlyRemediationResponseJob(object sender, EventManagerArgs e)

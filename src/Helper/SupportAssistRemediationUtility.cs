@@ -229,7 +229,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             // and the trigger source.
             foreach (RemoteActionTriggerdSource src in triggerdSources)
             {
-                if (src == RemoteActionTriggerdSource.ThreatDefence)
+                if (src == RemoteActionTriggerdSource.ThreatDefence || src == RemoteActionTriggerdSource.SATD_API)
                 {
                     remediationIds = await TDRemediationRequestActionAsync();
                     actionTriggerdSource = RemoteActionTriggerdSource.ThreatDefence;

@@ -762,7 +762,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             InputDetails inputDetails = _dataAccessService.GetInputDetails(addOnDetails.ID);
             // The reason passed to the upload depends only on the Source text, and the comparison
             // is case-sensitive.
-            var uploadResult = ScriptUtilityProvider.UploadAddOnInfo(addOnDetails, FileUpload, inputDetails.Source == "Td" ? EClientInfoUploadReason.ReadyForDiagnosis : EClientInfoUploadReason.ReadForResolve);
+            var uploadResult = ScriptUtilityProvider.UploadAddOnInfo(addOnDetails, FileUpload, inputDetails.Source == RemoteActionTriggerdSource.ThreatDefence.ToString() ? EClientInfoUploadReason.ReadyForDiagnosis : EClientInfoUploadReason.ReadForResolve);
             if (uploadResult == true)
             {
                 Logger.Info($"Data Uploaded successfully for remediationId {addOnDetails.ID}");
