@@ -25,6 +25,9 @@ namespace Remediation.Tests
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "remediation-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Environment.CurrentDirectory = Folder;
+            // The agent runs in its install folder, where the PowerShell path finds these assemblies.
+            foreach (string dll in new[] { "DomainModel", "Utilities", "Plugin.Notification", "Plugin.SupportAssistRemediation" })
+                File.Copy(Path.Combine(AppContext.BaseDirectory, $"Torritix.SupportAssist.Client.{dll}.dll"), Path.Combine(Folder, $"Torritix.SupportAssist.Client.{dll}.dll"), true);
             AgentState.FilePath = Path.Combine(Folder, "agent-state.json");
             if (!File.Exists(AgentState.FilePath))
             {

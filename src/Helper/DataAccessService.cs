@@ -813,7 +813,7 @@ public class DataAccessService : IDataAccessService
                     TimeOfDay = DateTime.Now.ToString(),
                     CreationTime = currentUnixTime,
                     ModifiedTime = currentUnixTime,
-                    Source = RemoteActionTriggerdSource.Assistant.ToString(),
+                    Source = RemoteActionTriggerdSource.VulAlert.ToString(),
                     Version = null,
                     Parameters = null
                 });

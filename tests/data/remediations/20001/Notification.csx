@@ -44,6 +44,6 @@ Func<Globals, object> Invoke = g =>
                 NoOfClicks = 1, NextMethodToExecute = "None", NextActionPeriod = ENextActionPeriod.Scheduled
             };
         default:
-            return new ActionResult { LastMethodExecuted = g.Action.NextMethodToExecute, LastMethodExecutedStatus = false, ErrorMessage = "Unknown step", NextMethodToExecute = "None" };
+            return new ActionResult { LastMethodExecuted = g.Action.NextMethodToExecute, LastMethodExecutedStatus = false, ErrorMessage = "Unknown step", NextMethodToExecute = "None", NextActionPeriod = ENextActionPeriod.In24Hours };
     }
 };
