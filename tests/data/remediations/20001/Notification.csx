@@ -29,7 +29,8 @@ Func<Globals, object> Invoke = g =>
             return new TakeOverNotificationDetails
             {
                 NotificationTypeId = id, Content = "Disk clean-up details", LastMethodExecuted = "TakeOverNotificationDetails",
-                LastMethodExecutedStatus = true, AddOnStatus = ENotificationStatus.Valid, NextMethodToExecute = "HandleSecondaryButtonClick"
+                LastMethodExecutedStatus = true, AddOnStatus = ENotificationStatus.Valid, NextMethodToExecute = "HandleSecondaryButtonClick",
+                NextActionPeriod = ENextActionPeriod.Scheduled, NextTriggerPointInHours = 24
             };
         case "HandleSecondaryButtonClick":
             return new ActionResult
