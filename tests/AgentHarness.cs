@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Data.Sqlite;
 using Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation;
+using Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Interface;
 using Torritix.SupportAssist.Client.Utilities;
 using Xunit;
 
@@ -61,6 +62,18 @@ namespace Remediation.Tests
         }
 
         public SupportAssistRemediationManager Manager => Agent.Manager;
+
+        /// <summary>What scripts get as Globals.Utilities, from the plug-in's container.</summary>
+        public IUtilityProvider Utilities
+        {
+            get
+            {
+                var resolverType = typeof(SupportAssistRemediationManager).Assembly.GetType("Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper.RemediationUnityResolver");
+                var resolver = resolverType.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+                var services = (IServiceProvider)resolverType.GetProperty("ServiceProvider").GetValue(resolver);
+                return (IUtilityProvider)services.GetService(typeof(IUtilityProvider));
+            }
+        }
 
         public static string DataFolder => Path.Combine(AppContext.BaseDirectory, "data");
 

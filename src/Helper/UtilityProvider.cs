@@ -1029,8 +1029,8 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             }
             else
             {
-                // This returns true when there is no schedule.
-                return string.IsNullOrWhiteSpace(inputDetails.Occurance);
+                // This returns false when there is no schedule.
+                return !string.IsNullOrWhiteSpace(inputDetails.Occurance);
             }
         }
 

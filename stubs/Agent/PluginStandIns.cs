@@ -78,15 +78,25 @@ namespace Torritix.SupportAssist.Client.Agent
         }
     }
 
-    /// <summary>Answers each scan with a ProgressEvent carrying the "SreScan" result of the agent state.</summary>
+    /// <summary>
+    /// Answers each scan with a progress message and a final one carrying the "SreScan" result of the
+    /// agent state, or with an error message when the state holds "SreScanError".
+    /// </summary>
     public class SreDiagnostics : ISreDiagnostics
     {
         public event EventHandler<MessageResponse> ProgressEvent;
 
         private Task Scan(SoftwareScanRequest request)
         {
-            var response = new MessageResponse { ResponseData = AgentState.Load().DataValue<SreResponseData>("SreScan") ?? new SreResponseData() };
-            return Task.Run(() => ProgressEvent?.Invoke(this, response));
+            var state = AgentState.Load();
+            string error = state.DataValue<string>("SreScanError");
+            var result = state.DataValue<SreResponseData>("SreScan") ?? new SreResponseData();
+            result.IsRedirectRequired = true;
+            return Task.Run(() =>
+            {
+                ProgressEvent?.Invoke(this, new MessageResponse { ResponseData = new SreResponseData() });
+                ProgressEvent?.Invoke(this, error == null ? new MessageResponse { ResponseData = result } : new MessageResponse { ErrorDetails = error });
+            });
         }
 
         public Task RunCleanFileScanAsync(SoftwareScanRequest request) => Scan(request);

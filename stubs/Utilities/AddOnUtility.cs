@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
@@ -180,7 +179,7 @@ namespace Torritix.SupportAssist.Client.Utilities.AddOnUtility
             unitOfWork.BeginTransaction();
             try
             {
-                var rows = unitOfWork.ReadSqlQuery(sqlQuery).ToList();
+                List<object> rows = ((IEnumerable<object>)unitOfWork.ReadSqlQuery(sqlQuery)).ToList();
                 unitOfWork.CommitTransaction();
                 return rows;
             }
@@ -201,7 +200,7 @@ namespace Torritix.SupportAssist.Client.Utilities.AddOnUtility
                 Logger.Error($"No data access type {dataAccessTypeName} is loaded for {db}");
                 return null;
             }
-            string dbFile = owner.GetField("DbFileName", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as string ?? db + ".db";
+            string dbFile = db == SupportAssistDB.SupportAssistRemediation ? "RemediationManager.db" : db + ".db";
             return Activator.CreateInstance(unitOfWorkOpenType.MakeGenericType(owner), dbFile, false);
         }
 
