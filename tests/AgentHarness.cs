@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Data.Sqlite;
+using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation;
 using Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Interface;
 using Torritix.SupportAssist.Client.Utilities;
@@ -47,6 +48,15 @@ namespace Remediation.Tests
                 });
             }
             Restart();
+        }
+
+        /// <summary>An agent whose threat-defence run has started the sample remediation 20001.</summary>
+        public static AgentHarness Started()
+        {
+            var harness = new AgentHarness();
+            harness.UseRules(null, "20001");
+            harness.Manager.ProcessRemediationAsync(new System.Collections.Generic.List<RemoteActionTriggerdSource> { RemoteActionTriggerdSource.ThreatDefence }).Wait();
+            return harness;
         }
 
         /// <summary>A new agent and plug-in over the same folder, as after a service restart.</summary>

@@ -12,14 +12,6 @@ namespace Remediation.Tests
     /// <summary>The calls the UI and the agent make on remediation 20001 after a threat-defence run.</summary>
     public class RunningRemediationTests
     {
-        private static AgentHarness Started()
-        {
-            var harness = new AgentHarness();
-            harness.UseRules(null, "20001");
-            harness.Manager.ProcessRemediationAsync(new List<RemoteActionTriggerdSource> { RemoteActionTriggerdSource.ThreatDefence }).Wait();
-            return harness;
-        }
-
         private static string ScriptFile(AgentHarness harness)
             => Path.Combine(harness.Folder, "programdata", "Agent", "Downloads", "Notification", "Remediations", "20001", "Notification.csx");
 
@@ -29,7 +21,7 @@ namespace Remediation.Tests
         [Fact]
         public void IntermediateStepResumesFromTheStoredNextMethod()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
 
             var result = harness.Manager.ProcessIntermediateStepAsync("20001").Result;
 
@@ -40,7 +32,7 @@ namespace Remediation.Tests
         [Fact]
         public void PushOnceAgainPushesTheNotificationStepWithItsFlagsAndSavesNothing()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
             AgentState.Update(s => { s.Notifications.Clear(); return true; });
             var before = harness.Query("select * from RemediationDetails").Single();
 
@@ -54,7 +46,7 @@ namespace Remediation.Tests
         [Fact]
         public void ExpiredPersistenceMovesTheRowToValidationResult_ButNotForAnotherNotificationType()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
             var notification = AgentState.Load().Notifications.Single().Notification;
 
             notification.NotificationType = NotificationType.General;
@@ -69,7 +61,7 @@ namespace Remediation.Tests
         [Fact]
         public void TakeOverRunsTheTakeOverStep()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
 
             var details = harness.Manager.GetRemediationTakeOverDetailsAsync("20001").Result;
 
@@ -79,7 +71,7 @@ namespace Remediation.Tests
         [Fact]
         public void SecondaryButtonRunsAndSavesItsStep()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
 
             var result = (ActionResult)harness.Manager.ProcessRemediationSecondaryBtnRequestAsync("20001").Result;
 
@@ -90,7 +82,7 @@ namespace Remediation.Tests
         [Fact]
         public void PrimaryButtonWithoutUIRunsAndSavesItsStep()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
 
             var result = (ActionResult)harness.Manager.ProcessRemediationPrimaryBtnWithoutUIRequestAsync("20001").Result;
 
@@ -101,7 +93,7 @@ namespace Remediation.Tests
         [Fact]
         public void DeleteAllRemovesNotificationsRowsFilesAndPendingIds()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
             harness.Query("insert into RemediationSettings (Key, Value, IsEncrypted, ModifiedTime) values ('SARemediationNetworkCheckJobRemediationIds', '20001,20009', 0, 0)");
 
             Assert.True(harness.Manager.DeleteAllRemediationNotificationsAsync().Result);
@@ -117,7 +109,7 @@ namespace Remediation.Tests
         [Fact]
         public void ChangedScriptRunsNothing_DeletesTheRemediationAndSchedulesAFreshRetry()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
             File.AppendAllText(ScriptFile(harness), "\n// changed");
 
             harness.Manager.PushRemediationOnceAgainAsync("20001").Wait();

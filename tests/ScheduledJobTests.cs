@@ -17,14 +17,6 @@ namespace Remediation.Tests
     {
         private static readonly List<RemoteActionTriggerdSource> ThreatDefence = new() { RemoteActionTriggerdSource.ThreatDefence };
 
-        private static AgentHarness Started()
-        {
-            var harness = new AgentHarness();
-            harness.UseRules(null, "20001");
-            harness.Manager.ProcessRemediationAsync(ThreatDefence).Wait();
-            return harness;
-        }
-
         private static long HoursAgo(double hours) => DateTimeOffset.Now.AddHours(-hours).ToUnixTimeSeconds();
 
         private static string LastStep(AgentHarness harness) => (string)harness.Query("select LastMethodExecuted from RemediationDetails").Single()[0];
@@ -32,7 +24,7 @@ namespace Remediation.Tests
         [Fact]
         public void ThirtyMinutesJobRunsTheNextStepOfADueScheduledRemediationOnly()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
             harness.Query($"update RemediationDetails set ModifiedTime = {HoursAgo(23)}");
             harness.Restart();
             harness.Agent.RaiseEvent("ThirtyMinsRemediation");
@@ -53,7 +45,7 @@ namespace Remediation.Tests
         [Fact]
         public void ThirtyDaysJobDropsOldCompletedFilesAndOldExpiredNotifications()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
             harness.Query($"update RemediationDetails set RemediationStatus = 'Success', ModifiedTime = {HoursAgo(31 * 24)}");
             AgentState.Update(s =>
             {
@@ -133,7 +125,7 @@ namespace Remediation.Tests
         [Fact]
         public void FreshRetryJobRunsTheIdAgainFromAFreshDownload()
         {
-            using var harness = Started();
+            using var harness = AgentHarness.Started();
             File.AppendAllText(Path.Combine(harness.Folder, "programdata", "Agent", "Downloads", "Notification", "Remediations", "20001", "Notification.csx"), "\n// changed");
             Assert.Null(harness.Manager.ProcessIntermediateStepAsync("20001").Result);
             Assert.Empty(harness.Query("select * from RemediationDetails"));

@@ -14,20 +14,17 @@ namespace Torritix.SupportAssist.Client.DomainModel
     public class DeviceDetails
     {
         public string ServiceTag { get; set; }
-        public string Model { get; set; }
         public DateTime? EndOfLifeDate { get; set; }
         public int SystemEndOfLife { get; set; }
     }
 
     public class WarrantyDetails
     {
-        public string ServiceLevel { get; set; }
         public DateTime EndDate { get; set; }
     }
 
     public class AssetDetails
     {
-        public string DeviceGuid { get; set; }
     }
 
     /// <summary>ThreatDefence is 0: a source that cannot be parsed counts as threat defence.</summary>

@@ -89,7 +89,6 @@ namespace Torritix.SupportAssist.Client.DownloadManager
     {
         public EDownloadStatus Status { get; set; }
         public string Message { get; set; }
-        public string OutputFile { get; set; }
     }
 
     public interface IDownloadManager
@@ -112,7 +111,7 @@ namespace Torritix.SupportAssist.Client.DownloadManager
             string target = DownloadLocations.Target(outputFile, baseLocation);
             Task.Run(() =>
             {
-                var args = new ProgressEventArgs { OutputFile = target };
+                var args = new ProgressEventArgs();
                 try
                 {
                     DownloadLocations.Fetch(_httpClientFactory.CreateClient(), url, target);
