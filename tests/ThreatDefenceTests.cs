@@ -79,6 +79,21 @@ namespace Remediation.Tests
         }
 
         [Fact]
+        public void RuleNoLongerListedIsUploadedAndCleanedUp()
+        {
+            using var harness = AgentHarness.Started();
+            string rules = File.ReadAllText(Path.Combine(AgentHarness.DataFolder, "rules", "rules.json"));
+            harness.UseRules(rules.Replace("\"scriptId\": 20001", "\"scriptId\": 20009"));
+
+            harness.Manager.ProcessRemediationAsync(ThreatDefence).Wait();
+
+            Assert.Empty(harness.Query("select * from RemediationDetails where RemediationId = '20001'"));
+            Assert.Empty(harness.Query("select * from InputDetails where RemediationId = '20001'"));
+            Assert.Empty(AgentState.Load().Notifications);
+            Assert.Contains("20001-ReadyForDiagnosis", Directory.GetFiles(Path.Combine(harness.Folder, "outbox")).Single());
+        }
+
+        [Fact]
         public void RuleTurnedInactiveRemovesItsNotificationAndRestartsAtAddOnInput()
         {
             using var harness = new AgentHarness();
