@@ -15,8 +15,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Notification
     {
         private readonly ILogger Logger = LogManager.GetLogger(typeof(NotificationManager));
 
+        private static bool IsFor(StoredNotification stored, string notificationTypeId) => stored.Notification?.NotificationTypeId == notificationTypeId;
+
         private static StoredNotification Find(AgentState state, string notificationTypeId)
-            => state.Notifications.FirstOrDefault(n => n.Notification?.NotificationTypeId == notificationTypeId);
+            => state.Notifications.FirstOrDefault(n => IsFor(n, notificationTypeId));
 
         public Task<bool> PushNotificationAsync(NotificationBehavior notification, bool isClickFeedRequired, bool isSilentPush)
         {
@@ -25,7 +27,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Notification
             Logger.Info($"Notification {notification.NotificationTypeId} pushed (click feed {isClickFeedRequired}, silent {isSilentPush})");
             return Task.FromResult(AgentState.Update(state =>
             {
-                state.Notifications.RemoveAll(n => n.Notification?.NotificationTypeId == notification.NotificationTypeId);
+                state.Notifications.RemoveAll(n => IsFor(n, notification.NotificationTypeId));
                 state.Notifications.Add(new StoredNotification
                 {
                     Notification = notification,
@@ -45,7 +47,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Notification
 
         public Task DeleteNotificationAndTakeOverAsync(string notificationTypeId)
         {
-            int removed = AgentState.Update(state => state.Notifications.RemoveAll(n => n.Notification?.NotificationTypeId == notificationTypeId));
+            int removed = AgentState.Update(state => state.Notifications.RemoveAll(n => IsFor(n, notificationTypeId)));
             Logger.Info($"Notification {notificationTypeId} deleted ({removed} removed)");
             return Task.CompletedTask;
         }

@@ -209,8 +209,6 @@ namespace Torritix.SupportAssist.Client.Utilities.CabLib
     {
         public static (int exitCode, string output) Run(params string[] args)
         {
-            if (args.Length > 2 && args[0] == "-x")
-                Directory.CreateDirectory(args[2]);
             var info = new ProcessStartInfo("gcab") { RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var arg in args)
                 info.ArgumentList.Add(arg);
