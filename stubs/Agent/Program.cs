@@ -71,7 +71,8 @@ namespace Torritix.SupportAssist.Client.Agent
                     return 0;
                 case "expire" when argument != null:
                     var stored = AgentState.Load().Notifications.FirstOrDefault(n => n.Notification?.NotificationTypeId == argument);
-                    manager.HandleRemediationExpiredPersistenceDuration(stored?.Notification);
+                    if (stored?.Notification != null)
+                        manager.HandleRemediationExpiredPersistenceDuration(stored.Notification);
                     Print("HandleRemediationExpiredPersistenceDuration", stored?.Notification == null ? "no notification" : "done");
                     return 0;
                 case "takeover" when argument != null:
