@@ -99,10 +99,11 @@ namespace Torritix.SupportAssist.Client.Agent
         private static void Print(string call, object value)
             => Console.WriteLine($"{call}: {(value is string text ? text : JsonSerializer.Serialize(value, value?.GetType() ?? typeof(object), PrintOptions))}");
 
-        /// <summary>Some steps go on in the background (chained steps, retries); waits until nothing has been logged for two seconds.</summary>
+        /// <summary>Some steps go on in the background (chained steps, retries); waits until nothing has been logged for two seconds and no thread-pool worker is busy (a script's first compile logs nothing for about that long).</summary>
         private static void WaitForQuiet()
         {
-            for (int i = 0; i < 120 && DateTime.UtcNow - Torritix.SupportAssist.Client.Logger.LogManager.LastWriteUtc < TimeSpan.FromSeconds(2); i++)
+            static int BusyWorkers() { ThreadPool.GetMaxThreads(out int max, out _); ThreadPool.GetAvailableThreads(out int available, out _); return max - available; }
+            for (int i = 0; i < 120 && (DateTime.UtcNow - Torritix.SupportAssist.Client.Logger.LogManager.LastWriteUtc < TimeSpan.FromSeconds(2) || BusyWorkers() > 0); i++)
                 Thread.Sleep(500);
         }
     }
