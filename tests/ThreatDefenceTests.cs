@@ -32,6 +32,18 @@ namespace Remediation.Tests
         }
 
         [Fact]
+        public void ChainedStepThatReturnsNothingIsStoredAsAFailure()
+        {
+            using var harness = new AgentHarness();
+            harness.UseRules(OneRule("true").Replace("\"scriptId\": 20001", "\"scriptId\": 20003"), "20003");
+
+            harness.Manager.ProcessRemediationAsync(ThreatDefence).Wait();
+
+            var details = harness.Query("select LastMethodExecuted, NextMethodToExecute, RemediationStatus, CurrentNumberOfFailure, ErrorMessage from RemediationDetails").Single();
+            Assert.Equal(new object[] { "AddOnInput", "ValidationResult", "Failed", 1L, "Script for remediationId : 20003 has not returned response." }, details);
+        }
+
+        [Fact]
         public void EmptyTokenStoresNothingAndSchedulesTheHalfHourlyRetry_WhichRunsTheRulesAgain()
         {
             using var harness = new AgentHarness(s => s.AccessToken = "");

@@ -6,6 +6,7 @@ using System.Text.Json;
 using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.DomainModel.Notification;
+using Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Entities;
 using Torritix.SupportAssist.Client.Utilities;
 using Xunit;
 
@@ -67,7 +68,7 @@ namespace Remediation.Tests
             Directory.CreateDirectory(harness.RulesFolder);
             File.WriteAllText(Path.Combine(harness.RulesFolder, "sample.txt"), "sample");
 
-            Assert.Null(harness.Utilities.Download("remediations/sample.txt", "downloads/sample.txt"));
+            Assert.NotNull(harness.Utilities.Download("remediations/sample.txt", "downloads/sample.txt"));
             Assert.False(File.Exists(Path.Combine(harness.Folder, "downloads", "sample.txt")));
 
             AgentState.Update(s => s.FeatureStates["SupportAssistRemediation"] = true);
@@ -93,6 +94,24 @@ namespace Remediation.Tests
             AgentState.Update(s => s.Data["SreScanError"] = JsonSerializer.SerializeToElement("scan failed"));
             Assert.Null(harness.Utilities.RunSoftwareOptimization(EApiMessageId.RemediationSreCleanFileScan));
             Assert.Empty(AgentState.Load().AppStates);
+
+            AgentState.Update(s => s.Data.Remove("SreScanError"));
+            Assert.Equal(1L, harness.Utilities.RunSoftwareOptimization(EApiMessageId.RemediationSreSecurityScan).ScannedFiles);
+        }
+
+        [Fact]
+        public void FailedCountUpdatesReleaseTheDatabase()
+        {
+            using var harness = AgentHarness.Started();
+            var utilities = harness.Utilities;
+            harness.Query("alter table RemediationDetails rename to HeldAside");
+
+            Assert.False(utilities.IncrementRemediationSuccessCount("20001"));
+            Assert.False(utilities.ResetRemediationRestrictedProperties(new RemediationDetails { RemediationId = "20001" }));
+
+            harness.Query("alter table HeldAside rename to RemediationDetails");
+            Assert.True(utilities.IncrementRemediationSuccessCount("20001"));
+            Assert.Equal(1L, harness.Query("select CurrentNumberOfSuccess from RemediationDetails").Single()[0]);
         }
 
         [Fact]

@@ -473,6 +473,7 @@ public class DataAccessService : IDataAccessService
         catch (Exception ex)
         {
             Logger.Error("Exception occured while incrementing remediation CurrentNumberOfSuccess : " + ex.Message);
+            UnitOfWork.RollbackTransaction();
             return false;
         }
     }
@@ -518,6 +519,7 @@ public class DataAccessService : IDataAccessService
         catch (Exception ex)
         {
             Logger.Error("Exception occured while resetting remediation restricted properties : " + ex.Message);
+            UnitOfWork.RollbackTransaction();
             return false;
         }
     }

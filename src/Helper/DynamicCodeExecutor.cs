@@ -72,9 +72,13 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             // Reuses the ScriptState kept from an earlier ExecuteCSharpCodeAsync, so the script is
             // not compiled again. Action.ScriptState must hold a ScriptState, or the cast throws.
             ScriptState scriptState = (ScriptState)globals.Action.ScriptState;
-            // The direct cast throws if the script's Invoke returns something other than an
-            // ActionResult. The C# path uses "as" and returns null for that case.
-            ActionResult result = (ActionResult)InvokeMethod(scriptState, globals);
+            // A handler that returns no ActionResult gives null, as the C# path does for that case.
+            ActionResult result = InvokeMethod(scriptState, globals) as ActionResult;
+            if (result == null)
+            {
+                Logger.Info($@"Remediation: Script method invocation does not return any result.");
+                return null;
+            }
             // Carries the state forward so the next call can run on the same state.
             result.ScriptState = scriptState;
             globals.Action = result;

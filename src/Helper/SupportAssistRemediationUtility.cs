@@ -497,12 +497,13 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 // returned, so no step runs on top of state the database does not hold.
                 if (!(HandleDbOperations(remediationId, response, baseObj)))
                 {
+                    iterator = 0;
                     return null;
                 }
 
                 if (globals.Action.NextActionPeriod == ENextActionPeriod.Immediate) //Chain immediate step if NextActionPeriod is set as Immediate
                 {
-                    HandleRemediationScriptExecutionAsync(scriptPath, remediationId, globals).ConfigureAwait(false).GetAwaiter();
+                    await HandleRemediationScriptExecutionAsync(scriptPath, remediationId, globals).ConfigureAwait(false);
                 }
             }
             catch (Exception ex)
@@ -1619,7 +1620,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             if (globals.AddonFileType == AddonFileType.CSX && globals.Action.ScriptState != null)
             {
                 globals = _dynamicCodeExecutor.TriggerCSXScriptMethodWithoutLoading(globals);
-                result = globals.Action;
+                result = globals?.Action;
             }
             else
             {

@@ -441,10 +441,10 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         /// </summary>
         public bool IsRemediationFrequencyRepeated(string remediationId)
         {
-            // Compares only against Repeated. Every other parsed value returns false.
-            RemediationOccurance remediationOccurance = Enum.Parse<RemediationOccurance>(_dataAccessService.GetInputDetails(remediationId).Occurance);
-
-            if (remediationOccurance == RemediationOccurance.Repeated)
+            // Compares only against Repeated. Every other value, and a missing or unparsable one,
+            // returns false.
+            if (Enum.TryParse(_dataAccessService.GetInputDetails(remediationId)?.Occurance, out RemediationOccurance remediationOccurance)
+                && remediationOccurance == RemediationOccurance.Repeated)
                 return true;
             else
                 return false;
@@ -761,8 +761,8 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         {
             InputDetails inputDetails = _dataAccessService.GetInputDetails(addOnDetails.ID);
             // The reason passed to the upload depends only on the Source text, and the comparison
-            // is case-sensitive.
-            var uploadResult = ScriptUtilityProvider.UploadAddOnInfo(addOnDetails, FileUpload, inputDetails.Source == RemoteActionTriggerdSource.ThreatDefence.ToString() ? EClientInfoUploadReason.ReadyForDiagnosis : EClientInfoUploadReason.ReadForResolve);
+            // is case-sensitive. With no input row the reason is ReadForResolve.
+            var uploadResult = ScriptUtilityProvider.UploadAddOnInfo(addOnDetails, FileUpload, inputDetails?.Source == RemoteActionTriggerdSource.ThreatDefence.ToString() ? EClientInfoUploadReason.ReadyForDiagnosis : EClientInfoUploadReason.ReadForResolve);
             if (uploadResult == true)
             {
                 Logger.Info($"Data Uploaded successfully for remediationId {addOnDetails.ID}");
@@ -807,8 +807,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 {
                     // This is logged at info level, not as an error.
                     Logger.Info($"Remediation : Download of SupportAssist remediation cab file is not enabled in configuration file");
-                    // May return a stale message.
-                    return downloadErrorMsg;
+                    return "Download is not enabled for remediation";
                 }
                 Logger.Info($">> Remediation : Begining download of remediation File {outputFile}");
                 // The handler is attached just before starting and detaches itself on completion.
@@ -827,6 +826,8 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             catch (Exception ex)
             {
                 Logger.Error($"Exception occurred while downloading file {outputFile} for remediation : {ex.Message}");
+                // No completion will come for this call, so its handler is detached here.
+                _downloadManagerProvider.DownloadCompleted -= _downloadManager_DownloadCompletedEvent;
                 // The exception text is returned to the script as the error.
                 return ex.Message;
             }
@@ -1084,10 +1085,9 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 // never reached ResetState.
                 SreDiagnostics.ProgressEvent -= SreScan_ProgressEvent;
                 SreDiagnostics.ProgressEvent += SreScan_ProgressEvent;
-                // Marks the service busy for this remediation. GetAwaiter is only obtained and not
-                // waited on, so the save may still be running when the scan starts. ResetState
-                // removes this state.
-                CentralDataStore.SaveCurrentAppStateAsync(new StateInfo { Context = ELaunchContext.Remediation, CurrentOwner = EScanSource.Remediation, IsServiceBusy = true, IsUIBusy = false, OperationType = EOperationType.Remediation_SystemOptimization }).GetAwaiter();
+                // Marks the service busy for this remediation. The save is waited on, so it is done
+                // before the scan starts and ResetState removes this state.
+                CentralDataStore.SaveCurrentAppStateAsync(new StateInfo { Context = ELaunchContext.Remediation, CurrentOwner = EScanSource.Remediation, IsServiceBusy = true, IsUIBusy = false, OperationType = EOperationType.Remediation_SystemOptimization }).ConfigureAwait(false).GetAwaiter().GetResult();
                 // Registers a watchdog that calls SreScanTimeoutResponse if progress stops. Each
                 // progress event resets it. Registration happens before the scan starts, so a hang
                 // right at launch is still covered.
@@ -1134,10 +1134,9 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             }
             catch (Exception ex)
             {
-                // Sets the event so that its signalled state does not carry over. Because it is an
-                // auto-reset event, a later progress event that calls Set would otherwise let the
+                // Resets the event so that a signal no waiter took does not carry over and let the
                 // next run's WaitOne return at once.
-                waitForSreScanComplete.Set();
+                waitForSreScanComplete.Reset();
                 Logger.Error($"Exception occured at RunSoftwareOptimization method with message : {ex.Message}");
                 // Clears the result so exceptions always return null.
                 sreResponseData = null;
@@ -1258,7 +1257,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 // Unloads the software diagnostics plugins that the scan used.
                 TerminateAgents.UnLoadPluginsAndTerminateSubAgents(PluginConstant.Agent, EServiceType.SoftwareDiags);
             }
-            // This is the only place that releases the scan wait besides the exception path.
+            // This is the only place that releases the scan wait.
             waitForSreScanComplete.Set();
         }
 
@@ -1276,9 +1275,13 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 // Each remediation has its own folder under the remediation feature path, named by
                 // its ID.
                 var addonPath = Path.Combine(FolderPath.GetFolderPath(EFeaurePath.SAWinRemediation, info?.ProgramDataDir), remediationId);
-                DeleteFiles(addonPath);
+                // While the folder remains, its checksum rows are kept.
+                if (!DeleteFiles(addonPath) && Directory.Exists(addonPath))
+                {
+                    return false;
+                }
                 _dataAccessService.DeleteRemediationFileCheckSumDetails(remediationId);
-                // True means both steps ran without throwing.
+                // True means the folder is gone and the checksum rows were deleted.
                 return true;
             }
             catch (Exception ex)

@@ -11,7 +11,8 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Interfac
 		Task<ActionResult> ExecuteCodeAsync(string scriptPath, Globals globals);
 
 		/// <summary>
-		/// Works on an already loaded script, returning the updated globals.
+		/// Works on an already loaded script, returning the updated globals, or null when the
+		/// script returns no ActionResult.
 		/// </summary>
 		Globals TriggerCSXScriptMethodWithoutLoading(Globals globals);
 	}

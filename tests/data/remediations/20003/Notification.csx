@@ -1,2 +1,6 @@
-// Sample remediation whose every step fails, for the failure paths.
-Func<Globals, object> Invoke = g => new ActionResult { LastMethodExecuted = g.Action.NextMethodToExecute, LastMethodExecutedStatus = false, ErrorMessage = "Sample failure", NextMethodToExecute = "None", NextActionPeriod = ENextActionPeriod.In24Hours };
+// Sample remediation whose chained ValidationResult step returns nothing, for the failure paths.
+Func<Globals, object> Invoke = g => g.Action.NextMethodToExecute != "AddOnInput" ? null : new NotificationInput
+{
+    AddOnName = "Sample failing remediation", ExpiryDate = DateTime.Now.AddDays(30), MaxNumberOfSuccess = 3, MaxNumberOfFailure = 3,
+    LastMethodExecuted = "AddOnInput", LastMethodExecutedStatus = true, NextMethodToExecute = "ValidationResult", NextActionPeriod = ENextActionPeriod.Immediate
+};
