@@ -1130,11 +1130,19 @@ public class DataAccessService : IDataAccessService
         // autoincrement Id and allow several rows per RemediationId.
         sqlQueries.Add("CREATE TABLE IF NOT EXISTS RemediationSettings (Key TEXT not null, Value TEXT, IsEncrypted INTEGER, ModifiedTime INTEGER, primary key (Key))");
         UnitOfWork.BeginTransaction();
-        foreach(string sql in sqlQueries)
+        try
         {
-            UnitOfWork.RunSqlQuery(sql);
+            foreach(string sql in sqlQueries)
+            {
+                UnitOfWork.RunSqlQuery(sql);
+            }
+            UnitOfWork.CommitTransaction();
         }
-        UnitOfWork.CommitTransaction();
+        catch (Exception)
+        {
+            UnitOfWork.RollbackTransaction();
+            throw;
+        }
     }
 
     #region Private Methods
