@@ -1129,9 +1129,9 @@ public class DataAccessService : IDataAccessService
         // Settings are keyed by name through the primary key. The other tables use an
         // autoincrement Id and allow several rows per RemediationId.
         sqlQueries.Add("CREATE TABLE IF NOT EXISTS RemediationSettings (Key TEXT not null, Value TEXT, IsEncrypted INTEGER, ModifiedTime INTEGER, primary key (Key))");
-        UnitOfWork.BeginTransaction();
         try
         {
+            UnitOfWork.BeginTransaction();
             foreach(string sql in sqlQueries)
             {
                 UnitOfWork.RunSqlQuery(sql);
