@@ -57,23 +57,23 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Entities
 	{
 		public InputDetailsMap()
 		{
-			Id((InputDetails x) => x.Id).GeneratedBy.Identity();
-			Map((InputDetails x) => x.RemediationId);
-			Map((InputDetails x) => x.IsEnabled);
-			Map((InputDetails x) => x.CreationTime);
-			Map((InputDetails x) => x.ModifiedTime);
-			Map((InputDetails x) => x.Occurance);
-			Map((InputDetails x) => x.FrequencyType);
-			Map((InputDetails x) => x.FrequencyTime);
-			Map((InputDetails x) => x.TimeOfDay);
-			Map((InputDetails x) => x.FrequencyPeriod);
-			Map((InputDetails x) => x.ScriptLanguage);
-			Map((InputDetails x) => x.ScriptUpdatedTime);
-			Map((InputDetails x) => x.RuleId);
-			Map((InputDetails x) => x.Date);
-			Map((InputDetails x) => x.Source);
-			Map((InputDetails x) => x.Version);
-			Map((InputDetails x) => x.Parameters);
+			Id(x => x.Id).GeneratedBy.Identity();
+			Map(x => x.RemediationId);
+			Map(x => x.IsEnabled);
+			Map(x => x.CreationTime);
+			Map(x => x.ModifiedTime);
+			Map(x => x.Occurance);
+			Map(x => x.FrequencyType);
+			Map(x => x.FrequencyTime);
+			Map(x => x.TimeOfDay);
+			Map(x => x.FrequencyPeriod);
+			Map(x => x.ScriptLanguage);
+			Map(x => x.ScriptUpdatedTime);
+			Map(x => x.RuleId);
+			Map(x => x.Date);
+			Map(x => x.Source);
+			Map(x => x.Version);
+			Map(x => x.Parameters);
 		}
 	}
 }

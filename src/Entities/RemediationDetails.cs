@@ -67,28 +67,28 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Entities
 		{
 			// Id has a public setter, yet the database identity generates it, so it should not be
 			// set for new rows.
-			Id((RemediationDetails x) => x.Id).GeneratedBy.Identity();
-			Map((RemediationDetails x) => x.RemediationId);
-			Map((RemediationDetails x) => x.RemediationName);
-			Map((RemediationDetails x) => x.CampaignType);
-			Map((RemediationDetails x) => x.NextTriggerPointInHours);
-			Map((RemediationDetails x) => x.ModifiedTime);
-			Map((RemediationDetails x) => x.MaxNumberOfSuccess);
-			Map((RemediationDetails x) => x.MaxNumberOfFailure);
-			Map((RemediationDetails x) => x.LastMethodExecutedStatus);
-			Map((RemediationDetails x) => x.ExecuteOnSuccess);
-			Map((RemediationDetails x) => x.ExpiryDate);
-			Map((RemediationDetails x) => x.ErrorMessage);
-			Map((RemediationDetails x) => x.NextMethodToExecute);
-			Map((RemediationDetails x) => x.LastMethodExecuted);
-			Map((RemediationDetails x) => x.NextActionPeriod);
-			Map((RemediationDetails x) => x.CurrentNumberOfFailure);
-			Map((RemediationDetails x) => x.CurrentNumberOfSuccess);
-			Map((RemediationDetails x) => x.RemediationStatusCode);
-			Map((RemediationDetails x) => x.RemediationStatus);
-			Map((RemediationDetails x) => x.NoOfClicks);
-			Map((RemediationDetails x) => x.RemediationData);
-			Map((RemediationDetails x) => x.TorritixBackendUploadRetryCount);
+			Id(x => x.Id).GeneratedBy.Identity();
+			Map(x => x.RemediationId);
+			Map(x => x.RemediationName);
+			Map(x => x.CampaignType);
+			Map(x => x.NextTriggerPointInHours);
+			Map(x => x.ModifiedTime);
+			Map(x => x.MaxNumberOfSuccess);
+			Map(x => x.MaxNumberOfFailure);
+			Map(x => x.LastMethodExecutedStatus);
+			Map(x => x.ExecuteOnSuccess);
+			Map(x => x.ExpiryDate);
+			Map(x => x.ErrorMessage);
+			Map(x => x.NextMethodToExecute);
+			Map(x => x.LastMethodExecuted);
+			Map(x => x.NextActionPeriod);
+			Map(x => x.CurrentNumberOfFailure);
+			Map(x => x.CurrentNumberOfSuccess);
+			Map(x => x.RemediationStatusCode);
+			Map(x => x.RemediationStatus);
+			Map(x => x.NoOfClicks);
+			Map(x => x.RemediationData);
+			Map(x => x.TorritixBackendUploadRetryCount);
 		}
 	}
 }

@@ -23,11 +23,11 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Entities
 		public RemediationFileDetailsMap()
 		{
 			// Several rows may share a RemediationId, one for each file.
-			Id((RemediationFileDetails x) => x.Id).GeneratedBy.Identity();
-			Map((RemediationFileDetails x) => x.RemediationId);
-			Map((RemediationFileDetails x) => x.FileName);
-			Map((RemediationFileDetails x) => x.CheckSumValue);
-			Map((RemediationFileDetails x) => x.ModifiedTime);
+			Id(x => x.Id).GeneratedBy.Identity();
+			Map(x => x.RemediationId);
+			Map(x => x.FileName);
+			Map(x => x.CheckSumValue);
+			Map(x => x.ModifiedTime);
 		}
 	}
 }

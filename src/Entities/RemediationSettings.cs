@@ -23,10 +23,10 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Entities
 	{
 		public RemediationSettingsMap()
 		{
-			Id((RemediationSettings x) => x.Key).GeneratedBy.Assigned();
-			Map((RemediationSettings x) => x.Value);
-			Map((RemediationSettings x) => x.IsEncrypted);
-			Map((RemediationSettings x) => x.ModifiedTime);
+			Id(x => x.Key).GeneratedBy.Assigned();
+			Map(x => x.Value);
+			Map(x => x.IsEncrypted);
+			Map(x => x.ModifiedTime);
 		}
 	}
 }
