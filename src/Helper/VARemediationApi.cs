@@ -33,7 +33,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
 	}
 	public class VAApiRemediationInterace : IVAApiRemediationRestInterface
 	{
-		private readonly ILogger _logger = LogManager.GetLogger(typeof(VAApiRemediationInterace), null);
+		private readonly ILogger _logger = LogManager.GetLogger(typeof(VAApiRemediationInterace));
 		private IPluginResolver _pluginResolver;
 		private IRestClient _restClient;
 		private IEncryptionDecryption _encryptionDecryption;
@@ -69,27 +69,27 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
 		{
 			try
 			{
-				string vAApiUrl = GetVAApiUrl();
+				string vaApiUrl = GetVAApiUrl();
 				Dictionary<string, string> headers = GetVAHeaders(msgId);
 				// These awaits block synchronously; ConfigureAwait(false) keeps the continuation
 				// off the caller's context.
-				InstallDetails asyncResult = CentralDataStore.GetInstallDetailsAsync().ConfigureAwait(continueOnCapturedContext: false).GetAwaiter()
+				InstallDetails installDetails = CentralDataStore.GetInstallDetailsAsync().ConfigureAwait(continueOnCapturedContext: false).GetAwaiter()
 					.GetResult();
 				string serviceTag = CentralDataStore.GetDeviceDetailsAsync().ConfigureAwait(continueOnCapturedContext: false).GetAwaiter()
 					.GetResult()
 					.ServiceTag;
-				EProjectType asyncResult2 = CentralDataStore.GetSubClientTypeAsync().GetAsyncResult();
+				EProjectType subClientType = CentralDataStore.GetSubClientTypeAsync().GetAsyncResult();
 				// Sent as request parameters alongside the headers; the device tag appears in
 				// both.
 				Dictionary<string, string> param = new Dictionary<string, string>
 				{
-					{ "ClientVersion", asyncResult.Version },
-					{ "SubClientType", asyncResult2.ToString() },
+					{ "ClientVersion", installDetails.Version },
+					{ "SubClientType", subClientType.ToString() },
 					{ "DeviceID", serviceTag }
 				};
 				// A non-success error code is only logged, and the result is returned as the
 				// client produced it.
-				VAApiResponse result = _restClient.GetResponse<VAApiResponse>(vAApiUrl, headers, param, out var errorCode);
+				VAApiResponse result = _restClient.GetResponse<VAApiResponse>(vaApiUrl, headers, param, out var errorCode);
 				_logger.Info("VA Remediation Response: Error Code " + errorCode);
 				return result;
 			}
@@ -104,12 +104,12 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
 			// The install Build value selects the gateway key environment used when no access
 			// token exists.
 			string build = CentralDataStore.GetInstallDetailsAsync().GetAsyncResult().Build;
-			string asyncResult = MyAccount.GetAccessTokenAsync().GetAsyncResult();
+			string accessToken = MyAccount.GetAccessTokenAsync().GetAsyncResult();
 			return new Dictionary<string, string>
 			{
 				{
 					"AuthToken",
-					(!string.IsNullOrEmpty(asyncResult)) ? ("IDM-" + asyncResult) : ("API-" + GetVAGatewayApiKey(build))
+					!string.IsNullOrEmpty(accessToken) ? "IDM-" + accessToken : "API-" + GetVAGatewayApiKey(build)
 				},
 				{ "Source", "SAAGENT" },
 				{
