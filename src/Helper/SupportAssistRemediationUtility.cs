@@ -481,9 +481,9 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 // In24Hours, so the 30-minute job retries it later instead of at once.
                 if (response == null)
                 {
-                    string g = $"Script for remediationId : {remediationId} has not returned response.";
-                    Logger.Info(g);
-                    globals.Action.ErrorMessage = g;
+                    string error = $"Script for remediationId : {remediationId} has not returned response.";
+                    Logger.Info(error);
+                    globals.Action.ErrorMessage = error;
                     UpdateFailureInDb(globals, remediationId);
                     iterator = 0;
                     return response;
@@ -569,8 +569,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 scriptResponse = await GetRemediationTakeOverDeatilsInternalAsync(remediationId);
                 // Any result that is not a TakeOverNotificationDetails, including a failed or null
                 // script run, yields null.
-                var baseObj = scriptResponse as TakeOverNotificationDetails;
-                return baseObj;
+                return scriptResponse as TakeOverNotificationDetails;
             }
             catch (Exception ex)
             {
@@ -1352,11 +1351,10 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 LastMethodExecutedStatus = true,
                 LastMethodExecuted = "ValidationResult",
             };
-            INotificationManager IPusher = NotificationManager;
             var response = await _dynamicCodeExecutor.ExecuteCodeAsync(filePath, scriptGlobals);
             // The result is not persisted; it is only pushed to the notification manager, and a
             // result of another type arrives as null.
-            IPusher.PushNotificationAsync(response as NotificationBehavior, isClickFeedRequired, isSilentPush).GetAsyncResult(false);
+            NotificationManager.PushNotificationAsync(response as NotificationBehavior, isClickFeedRequired, isSilentPush).GetAsyncResult(false);
         }
 
         /// <summary>
@@ -1405,7 +1403,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 Directory.CreateDirectory(remediationFolder);
             }
             var proxyDetails = CentralDataStore.GetProxyAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            string cabFilePath = Path.Combine(new string[] { "Agent", "Downloads", "Notification", "Remediations", "SupportAssistRemediation.cab" });
+            string cabFilePath = Path.Combine("Agent", "Downloads", "Notification", "Remediations", PluginConstant.CabFileName);
             return _iAutoUpdate.DownloadFile(AutoUpdateUtilities.AutoUpdateConstants.FtpServerRemediationCabDownloadPath, cabFilePath, EBaseLocation.Secured, proxyDetails);
         }
 
@@ -1454,7 +1452,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             {
                 // A single shared cab holds every remediation; only the entries for this id are
                 // extracted.
-                CabExtractor cabExtractor = new CabExtractor(Path.Combine(remediationFolder, "SupportAssistRemediation.cab"));
+                CabExtractor cabExtractor = new CabExtractor(Path.Combine(remediationFolder, PluginConstant.CabFileName));
                 cabExtractor.ExtractCabFiles(remediationId, remediationFolder, out List<string> fileNames);
                 if (fileNames == null || fileNames.Count == 0)
                 {
