@@ -970,22 +970,20 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         /// </summary>
         public void HandleRemediationExpiredPersistenceDuration(NotificationBehavior notificationBehaviourObj)
         {
+            if (notificationBehaviourObj.NotificationType == NotificationType.Remediation)
             {
-                if (notificationBehaviourObj.NotificationType == NotificationType.Remediation)
+                Entities.RemediationDetails remediationDetails = _dataAccessService.GetRemediationDetails(notificationBehaviourObj.NotificationTypeId);
+                var result = new ActionResult()
                 {
-                    Entities.RemediationDetails remediationDetails = _dataAccessService.GetRemediationDetails(notificationBehaviourObj.NotificationTypeId);
-                    var result = new ActionResult()
-                    {
-                        NextMethodToExecute = "ValidationResult",
-                        ErrorMessage = "WAC Persistence duration expired",
-                        NextActionPeriod = ENextActionPeriod.In24Hours,
-                        NextTriggerPointInHours = 24d + 1,
-                        LastMethodExecuted = remediationDetails.LastMethodExecuted,
-                        LastMethodExecutedStatus = remediationDetails.LastMethodExecutedStatus,
-                        AddOnStatus = Enum.Parse<ENotificationStatus>(remediationDetails.RemediationStatus)
-                    };
-                    _dataAccessService.UpdateRemediationDefinition(result, notificationBehaviourObj.NotificationTypeId);
-                }
+                    NextMethodToExecute = "ValidationResult",
+                    ErrorMessage = "WAC Persistence duration expired",
+                    NextActionPeriod = ENextActionPeriod.In24Hours,
+                    NextTriggerPointInHours = 24d + 1,
+                    LastMethodExecuted = remediationDetails.LastMethodExecuted,
+                    LastMethodExecutedStatus = remediationDetails.LastMethodExecutedStatus,
+                    AddOnStatus = Enum.Parse<ENotificationStatus>(remediationDetails.RemediationStatus)
+                };
+                _dataAccessService.UpdateRemediationDefinition(result, notificationBehaviourObj.NotificationTypeId);
             }
         }
 
