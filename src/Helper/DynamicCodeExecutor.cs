@@ -73,16 +73,30 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             // not compiled again. Action.ScriptState must hold a ScriptState, or the cast throws.
             ScriptState scriptState = (ScriptState)globals.Action.ScriptState;
             // A handler that returns no ActionResult gives null, as the C# path does for that case.
-            ActionResult result = InvokeMethod(scriptState, globals) as ActionResult;
+            ActionResult result = InvokeStep(scriptState, globals);
             if (result == null)
+            {
+                return null;
+            }
+            globals.Action = result;
+            return globals;
+        }
+
+        /// <summary>
+        /// Runs the script's Invoke on the given state. The result carries the state forward, so
+        /// TriggerCSXScriptMethodWithoutLoading can call the next handler without reloading the
+        /// file; a result that is no ActionResult gives null.
+        /// </summary>
+        private ActionResult InvokeStep(ScriptState scriptState, Globals globals)
+        {
+            var invokeResult = this.InvokeMethod(scriptState, globals) as ActionResult;
+            if (invokeResult == null)
             {
                 Logger.Info($@"Remediation: Script method invocation does not return any result.");
                 return null;
             }
-            // Carries the state forward so the next call can run on the same state.
-            result.ScriptState = scriptState;
-            globals.Action = result;
-            return globals;
+            invokeResult.ScriptState = scriptState;
+            return invokeResult;
         }
         /// <summary>
         /// Executes the code written in .ps1 file
@@ -147,15 +161,11 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                         return null;
                     }
 
-                    var invokeResult = this.InvokeMethod(scriptState, globals) as ActionResult;
+                    var invokeResult = InvokeStep(scriptState, globals);
                     if (invokeResult == null)
                     {
-                        Logger.Info($@"Remediation: Script method invocation does not return any result.");
                         return null;
                     }
-                    // Stores the state so TriggerCSXScriptMethodWithoutLoading can call handlers
-                    // later without reloading the file.
-                    invokeResult.ScriptState = scriptState;
                     if (!invokeResult.LastMethodExecutedStatus)
                     {
                         Logger.Error($@"Remediation: Error while executing Script:{invokeResult.ErrorMessage}");
