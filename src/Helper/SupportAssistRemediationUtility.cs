@@ -1244,75 +1244,75 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         /// <summary>
         /// Method to check whether the remediation is valid to process or not.
         /// </summary>
-        /// <param name="obj">Remediation details object</param>
+        /// <param name="remediationDetails">Remediation details object</param>
         /// <param name="isRequestedByIOT">Power Bi requested or not</param>
         /// <returns>whether the remediation details is valid</returns>
-        private bool IsRemediationValidForProcess(Entities.RemediationDetails obj, bool IsRequestedByIOT, RemoteActionTriggerdSource remoteActionTriggerdSource = RemoteActionTriggerdSource.ThreatDefence)
+        private bool IsRemediationValidForProcess(Entities.RemediationDetails remediationDetails, bool isRequestedByIOT, RemoteActionTriggerdSource remoteActionTriggerdSource = RemoteActionTriggerdSource.ThreatDefence)
         {
             // Lifecycle limits apply only to ThreatDefence; every other source is always treated
             // as valid.
             if (remoteActionTriggerdSource == RemoteActionTriggerdSource.ThreatDefence)
             {
-                if (obj == null)
+                if (remediationDetails == null)
                 {
                     // With no details row this is a new remediation, which is always allowed.
                     return true;
                 }
-                else if (obj.RemediationStatus == ENotificationStatus.Completed.ToString() || string.Equals(obj.NextMethodToExecute, "None", StringComparison.InvariantCultureIgnoreCase) || (obj.CurrentNumberOfSuccess != 0 && obj.CurrentNumberOfSuccess >= obj.MaxNumberOfSuccess))
+                else if (remediationDetails.RemediationStatus == ENotificationStatus.Completed.ToString() || string.Equals(remediationDetails.NextMethodToExecute, "None", StringComparison.InvariantCultureIgnoreCase) || (remediationDetails.CurrentNumberOfSuccess != 0 && remediationDetails.CurrentNumberOfSuccess >= remediationDetails.MaxNumberOfSuccess))
                 {
-                    obj.ErrorMessage = $"Remediation with Id : {obj.RemediationId} life cycle has been Completed as " +
-                            $"Remediation status is {obj.RemediationStatus}," +
-                            $"maximum number of Success is {obj.MaxNumberOfSuccess}," +
-                            $"Remediation Current Number of Success is {obj.CurrentNumberOfSuccess}," +
-                            $"Remediation NextMethodToExecute is {obj.NextMethodToExecute}." +
+                    remediationDetails.ErrorMessage = $"Remediation with Id : {remediationDetails.RemediationId} life cycle has been Completed as " +
+                            $"Remediation status is {remediationDetails.RemediationStatus}," +
+                            $"maximum number of Success is {remediationDetails.MaxNumberOfSuccess}," +
+                            $"Remediation Current Number of Success is {remediationDetails.CurrentNumberOfSuccess}," +
+                            $"Remediation NextMethodToExecute is {remediationDetails.NextMethodToExecute}." +
                             $"Hence Not proceeding further";
 
                     // A completed lifecycle is cleaned up before the report is sent, and the
                     // report is sent once whatever its result.
-                    CleanUpRemediationData(obj.RemediationId, Enum.Parse<ENotificationStatus>(obj.RemediationStatus));
-                    PostRemediationDetailsToTorritixBackEnd(obj);
+                    CleanUpRemediationData(remediationDetails.RemediationId, Enum.Parse<ENotificationStatus>(remediationDetails.RemediationStatus));
+                    PostRemediationDetailsToTorritixBackEnd(remediationDetails);
                     return false;
                 }
-                else if (obj.CurrentNumberOfFailure != 0 && obj.CurrentNumberOfFailure >= obj.MaxNumberOfFailure)
+                else if (remediationDetails.CurrentNumberOfFailure != 0 && remediationDetails.CurrentNumberOfFailure >= remediationDetails.MaxNumberOfFailure)
                 {
-                    obj.ErrorMessage = $"Remediation with Id : {obj.RemediationId} has Failed as " +
-                        $"Maximum Failed Attempt is {obj.MaxNumberOfFailure} " +
-                        $"but Remediation Current Failure Attempt is {obj.CurrentNumberOfFailure}." +
+                    remediationDetails.ErrorMessage = $"Remediation with Id : {remediationDetails.RemediationId} has Failed as " +
+                        $"Maximum Failed Attempt is {remediationDetails.MaxNumberOfFailure} " +
+                        $"but Remediation Current Failure Attempt is {remediationDetails.CurrentNumberOfFailure}." +
                         $"Hence Not proceeding further";
-                    obj.RemediationStatus = ENotificationStatus.Failed.ToString();
-                    PostRemediationDetailsToTorritixBackEndCheck(obj);
+                    remediationDetails.RemediationStatus = ENotificationStatus.Failed.ToString();
+                    PostRemediationDetailsToTorritixBackEndCheck(remediationDetails);
                     return false;
                 }
-                else if (obj.ExpiryDate < DateTime.Now.ToUnixTimeStamp())
+                else if (remediationDetails.ExpiryDate < DateTime.Now.ToUnixTimeStamp())
                 {
-                    obj.ErrorMessage = $"Remediation with Id : {obj.RemediationId} has Expired " +
-                        $"as expiry date of Remediation was {obj.ExpiryDate.ConvertToSystemDateTimeFromUnixTimeStamp():d MMMM yyyy}";
-                    obj.RemediationStatus = ENotificationStatus.Expired.ToString();
-                    PostRemediationDetailsToTorritixBackEndCheck(obj);
+                    remediationDetails.ErrorMessage = $"Remediation with Id : {remediationDetails.RemediationId} has Expired " +
+                        $"as expiry date of Remediation was {remediationDetails.ExpiryDate.ConvertToSystemDateTimeFromUnixTimeStamp():d MMMM yyyy}";
+                    remediationDetails.RemediationStatus = ENotificationStatus.Expired.ToString();
+                    PostRemediationDetailsToTorritixBackEndCheck(remediationDetails);
                     return false;
                 }
-                else if (IsRequestedByIOT)
+                else if (isRequestedByIOT)
                 {
-                    CleanUpRemediationData(obj.RemediationId, ENotificationStatus.Deleted);
+                    CleanUpRemediationData(remediationDetails.RemediationId, ENotificationStatus.Deleted);
                 }
             }
             return true;
         }
 
-        private void PostRemediationDetailsToTorritixBackEndCheck(Entities.RemediationDetails obj)
+        private void PostRemediationDetailsToTorritixBackEndCheck(Entities.RemediationDetails remediationDetails)
         {
-            if (!PostRemediationDetailsToTorritixBackEnd(obj))
+            if (!PostRemediationDetailsToTorritixBackEnd(remediationDetails))
             {
                 // A failed upload keeps the data so it can be reported again later, until the
                 // stored upload retry count passes 5.
-                if (obj.TorritixBackendUploadRetryCount > maxRemediationDownloadRetryCount)
+                if (remediationDetails.TorritixBackendUploadRetryCount > maxRemediationDownloadRetryCount)
                 {
-                    CleanUpRemediationData(obj.RemediationId, ENotificationStatus.Completed);
+                    CleanUpRemediationData(remediationDetails.RemediationId, ENotificationStatus.Completed);
                 }
             }
             else
             {
-                CleanUpRemediationData(obj.RemediationId, ENotificationStatus.Completed);
+                CleanUpRemediationData(remediationDetails.RemediationId, ENotificationStatus.Completed);
             }
         }
 
