@@ -459,12 +459,12 @@ public class DataAccessService : IDataAccessService
         {
             UnitOfWork.BeginTransaction();
 
-            var notificationDetails = UnitOfWork.Repository<RemediationDetails>().Read()
+            var remediationDetails = UnitOfWork.Repository<RemediationDetails>().Read()
                 ?.FirstOrDefault(x => x.RemediationId == remediationId);
             // A missing row is not an error. The method still commits and returns true.
-            if (notificationDetails != null)
+            if (remediationDetails != null)
             {
-                notificationDetails.CurrentNumberOfSuccess++;
+                remediationDetails.CurrentNumberOfSuccess++;
             }
 
             UnitOfWork.CommitTransaction();
@@ -984,12 +984,12 @@ public class DataAccessService : IDataAccessService
         {
             UnitOfWork.BeginTransaction();
 
-            var remediationDetails =
+            var remediationFileDetails =
                 UnitOfWork.Repository<RemediationFileDetails>().Read()?.Where(x => x.RemediationId == remediationId);
             // Read() may return null. An empty result is passed to Delete as is.
-            if (remediationDetails != null)
+            if (remediationFileDetails != null)
             {
-                UnitOfWork.Repository<RemediationFileDetails>().Delete(remediationDetails);
+                UnitOfWork.Repository<RemediationFileDetails>().Delete(remediationFileDetails);
             }
             
             UnitOfWork.CommitTransaction();
@@ -1014,11 +1014,11 @@ public class DataAccessService : IDataAccessService
             UnitOfWork.BeginTransaction();
             // The ids come from InputDetails, so a remediation known only in RemediationDetails is
             // not listed.
-            var remediationDetails = UnitOfWork.Repository<InputDetails>().Read()
+            var remediationIds = UnitOfWork.Repository<InputDetails>().Read()
                 ?.Select(x => x.RemediationId);
             
             UnitOfWork.CommitTransaction();
-            return remediationDetails;
+            return remediationIds;
         }
         catch (Exception ex)
         {
@@ -1040,11 +1040,11 @@ public class DataAccessService : IDataAccessService
         {
             UnitOfWork.BeginTransaction();
 
-            var remediationDetails =
+            var inputDetails =
                 UnitOfWork.Repository<InputDetails>().Read()?.Where(x => x.RemediationId == remediationId);
-            if (remediationDetails != null)
+            if (inputDetails != null)
             {
-                UnitOfWork.Repository<InputDetails>().Delete(remediationDetails);
+                UnitOfWork.Repository<InputDetails>().Delete(inputDetails);
             }
             
             UnitOfWork.CommitTransaction();
@@ -1069,10 +1069,10 @@ public class DataAccessService : IDataAccessService
         {
             UnitOfWork.BeginTransaction();
 
-            var remediationDetails = UnitOfWork.Repository<RemediationFileDetails>().Read()?.Where(x => x.RemediationId == remediationId);
-            if (remediationDetails != null)
+            var remediationFileDetails = UnitOfWork.Repository<RemediationFileDetails>().Read()?.Where(x => x.RemediationId == remediationId);
+            if (remediationFileDetails != null)
             {
-                UnitOfWork.Repository<RemediationFileDetails>().Delete(remediationDetails);
+                UnitOfWork.Repository<RemediationFileDetails>().Delete(remediationFileDetails);
             }
             UnitOfWork.CommitTransaction();
             return true;

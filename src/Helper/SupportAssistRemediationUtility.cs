@@ -406,10 +406,10 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 Globals globals = await GetGlobalsAsync();
                 globals.AddonFileType = addonFileType;
                 globals.IsTriggeredOnFirstOneHour = isTriggeredOnFirstOneHour;
-                Entities.RemediationDetails baseObj = _dataAccessService.GetRemediationDetails(remediationId);
+                Entities.RemediationDetails remediationDetails = _dataAccessService.GetRemediationDetails(remediationId);
                 // When no details row exists this is the first run, so the script starts at its
                 // AddOnInput entry point.
-                if (baseObj == null)
+                if (remediationDetails == null)
                 {
                     globals.Action = new ActionResult
                     {
@@ -420,7 +420,7 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 {
                     // Existing rows are checked again here because a remediation can complete,
                     // expire or hit its failure limit between scheduling and execution.
-                    if (!IsRemediationValidForProcess(baseObj, false, remoteActionTriggerdSource))
+                    if (!IsRemediationValidForProcess(remediationDetails, false, remoteActionTriggerdSource))
                     {
                         return scriptResponse;
                     }
@@ -428,8 +428,8 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                     // the start.
                     globals.Action = new ActionResult
                     {
-                        NextMethodToExecute = baseObj.NextMethodToExecute,
-                        LastMethodExecuted = baseObj.LastMethodExecuted,
+                        NextMethodToExecute = remediationDetails.NextMethodToExecute,
+                        LastMethodExecuted = remediationDetails.LastMethodExecuted,
                     };
                 }
                 string scriptFileName = GetScriptFileName(remediationId);
@@ -490,12 +490,12 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                 }
                 // A non-null response is assumed to be an ActionResult; any other type throws here
                 // and is caught below.
-                var baseObj = (ActionResult)response;
-                globals.Action = baseObj;
+                var actionResult = (ActionResult)response;
+                globals.Action = actionResult;
 
                 // When the step's result cannot be persisted, the chain stops and null is
                 // returned, so no step runs on top of state the database does not hold.
-                if (!(HandleDbOperations(remediationId, response, baseObj)))
+                if (!(HandleDbOperations(remediationId, response, actionResult)))
                 {
                     iterator = 0;
                     return null;
@@ -1011,13 +1011,13 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
         /// </summary>
         /// <param name="remediationId">Remediation Id</param>
         /// <param name="response">response object</param>
-        /// <param name="baseObj">Action result object</param>
+        /// <param name="actionResult">Action result object</param>
         /// <returns></returns>
-        private bool HandleDbOperations(string remediationId, object response, ActionResult baseObj)
+        private bool HandleDbOperations(string remediationId, object response, ActionResult actionResult)
         {
             bool saveResponse = false;
             // The step the script reports as last executed decides how its result is persisted.
-            switch (baseObj?.LastMethodExecuted)
+            switch (actionResult?.LastMethodExecuted)
             {
                 case "AddOnInput":
                     // The AddOnInput step returns a NotificationInput, which creates the
@@ -1026,17 +1026,17 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
                     break;
 
                 case "NotificationBehavior":
-                    saveResponse = _dataAccessService.UpdateRemediationDefinition(baseObj, remediationId);
+                    saveResponse = _dataAccessService.UpdateRemediationDefinition(actionResult, remediationId);
                     // The notification is pushed only when the step succeeded and its result was
                     // saved, so the UI never shows a state the database does not hold.
-                    if (saveResponse && baseObj.LastMethodExecutedStatus)
+                    if (saveResponse && actionResult.LastMethodExecutedStatus)
                     {
-                        NotificationManager.PushNotificationAsync((NotificationBehavior)baseObj, true, false).GetAsyncResult(false);
+                        NotificationManager.PushNotificationAsync((NotificationBehavior)actionResult, true, false).GetAsyncResult(false);
                     }
                     break;
 
                 default:
-                    saveResponse = _dataAccessService.UpdateRemediationDefinition(baseObj, remediationId);
+                    saveResponse = _dataAccessService.UpdateRemediationDefinition(actionResult, remediationId);
                     break;
             }
             return saveResponse;

@@ -802,8 +802,8 @@ namespace Torritix.SupportAssist.Client.Plugin.SupportAssistRemediation.Helper
             {
                 // Waits synchronously on the policy check. Only an enabled
                 // SupportAssistRemediation feature lets the download start.
-                var retVal = PolicyManager.GetFeatureStateAsync(EFeatureName.SupportAssistRemediation, ELaunchContext.Agent).GetAsyncResult(false);
-                if (!retVal)
+                var isDownloadEnabled = PolicyManager.GetFeatureStateAsync(EFeatureName.SupportAssistRemediation, ELaunchContext.Agent).GetAsyncResult(false);
+                if (!isDownloadEnabled)
                 {
                     // This is logged at info level, not as an error.
                     Logger.Info($"Remediation : Download of SupportAssist remediation cab file is not enabled in configuration file");
